@@ -20,7 +20,11 @@ namespace Clustering_Iris.Tests
             // Files left by an earlier run must not pass for this run's.
             foreach (var file in new[] { "iris_truth.png", "iris_clusters.png", "Models/IrisModel.zip" })
             {
-                File.Delete(Path.Combine(AppContext.BaseDirectory, file));
+                var path = Path.Combine(AppContext.BaseDirectory, file);
+                if (File.Exists(path))
+                {
+                    File.Delete(path);
+                }
             }
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             var console = Console.Out;
