@@ -15,12 +15,17 @@ namespace Clustering_Iris.Tests
     {
         public string Output { get; }
 
+        /// <summary>
+        /// A path beside the program, where it reads its data and writes its files.
+        /// </summary>
+        public static string Beside(params string[] parts) =>
+            Path.Combine(new[] { AppContext.BaseDirectory }.Concat(parts).ToArray());
+
         public ProgramRun()
         {
             // Files left by an earlier run must not pass for this run's.
-            foreach (var file in new[] { "iris_truth.png", "iris_clusters.png", "Models/IrisModel.zip" })
+            foreach (var path in new[] { Beside("iris_truth.png"), Beside("iris_clusters.png"), Beside("Models", "IrisModel.zip") })
             {
-                var path = Path.Combine(AppContext.BaseDirectory, file);
                 if (File.Exists(path))
                 {
                     File.Delete(path);
@@ -53,9 +58,6 @@ namespace Clustering_Iris.Tests
         {
             output = run.Output;
         }
-
-        private static string Beside(params string[] parts) =>
-            Path.Combine(new[] { AppContext.BaseDirectory }.Concat(parts).ToArray());
 
         private double Number(string name) =>
             double.Parse(Regex.Match(output, name + @": (\S+)").Groups[1].Value, CultureInfo.InvariantCulture);
@@ -98,7 +100,7 @@ namespace Clustering_Iris.Tests
         {
             foreach (var file in new[] { "iris_truth.png", "iris_clusters.png" })
             {
-                var head = File.ReadAllBytes(Beside(file)).Take(8);
+                var head = File.ReadAllBytes(ProgramRun.Beside(file)).Take(8);
                 Assert.Equal(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, head);
             }
         }
@@ -106,7 +108,7 @@ namespace Clustering_Iris.Tests
         [Fact]
         public void SavesTheModel()
         {
-            Assert.True(new FileInfo(Beside("Models", "IrisModel.zip")).Length > 0);
+            Assert.True(new FileInfo(ProgramRun.Beside("Models", "IrisModel.zip")).Length > 0);
         }
 
         [Fact]
