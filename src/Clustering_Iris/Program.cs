@@ -59,11 +59,11 @@ namespace Clustering_Iris
 
             var model = estimator.Fit(trainData);
 
-            var trainPred = model.Transform(testData);
+            var testPred = model.Transform(testData);
 
             // These metrics cover only the held-out rows in testData.
             var metrics = mlContext.Clustering.Evaluate(
-                data: trainPred,
+                data: testPred,
                 scoreColumnName: "Score",
                 featureColumnName: "Features");
 
